@@ -1,0 +1,639 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="dataentryeditcanalmaster.aspx.cs" Inherits="drainscanals.dataentryeditcanalmaster" %>
+
+<%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
+
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server">
+	<!-- Basic Page Info -->
+	<meta charset="utf-8">
+	<title>DRAINS & CANALS - CONTOSO</title>
+
+
+
+	
+	
+	
+	<svg xmlns="http://www.w3.org/2000/svg" width="16" height="16" fill="currentColor" class="bi bi-alarm" viewBox="0 0 16 16">
+  
+	<!-- Mobile Specific Metas -->
+	<meta name="viewport" content="width=device-width, initial-scale=1, maximum-scale=1">
+
+	<!-- Google Font -->
+	<link href="https://fonts.googleapis.com/css2?family=Inter:wght@300;400;500;600;700;800&display=swap" rel="stylesheet">
+	<!-- CSS -->
+	<link rel="stylesheet" type="text/css" href="vendors/styles/core.css">
+	<link rel="stylesheet" type="text/css" href="vendors/styles/icon-font.min.css">
+	<link rel="stylesheet" type="text/css" href="src/plugins/jvectormap/jquery-jvectormap-2.0.3.css">
+	<link rel="stylesheet" type="text/css" href="vendors/styles/style.css">
+
+	<!-- Global site tag (gtag.js) - Google Analytics -->
+	<script async src="https://www.googletagmanager.com/gtag/js?id=UA-XXXXXXXXX-X"></script>
+	
+    <script type="text/javascript">
+	    window.dataLayer = window.dataLayer || [];
+	    function gtag() { dataLayer.push(arguments); }
+	    gtag('js', new Date());
+
+	    gtag('config', 'UA-XXXXXXXXX-X');
+	</script>
+	<style type="text/css">
+       
+       .scrollingControlContainer
+        {
+            overflow-x: hidden;
+            overflow-y: scroll;
+        }
+
+        .scrollingCheckBoxList
+        {
+            border: 1px #808080 solid;
+            margin: 10px 10px 10px 10px;
+            height: 150px;
+          
+        }
+     
+
+        .button
+        {   
+            
+            background-color: rgb(110,120,104);
+            float: left;
+            line-height: 11px; /* 21px (Button Background) = 5px (padding-top) + 11px (font-size) + 5px(padding-bottom) */
+            height: 21px; /* Button Background Height */
+            padding-left: 9px;  
+            text-decoration: none;
+            font-weight: bold;
+            color: white;
+            font-size: 11px;    
+        }
+
+        .rounded-corners {
+          border-radius: 20px;
+          background-color: rgb(38,75,116);
+          color : White;
+        }
+        a:link.button, a:visited.button, a:active.button
+        {
+            color: white;
+            text-decoration: none;
+            margin-right: 10px;
+        }
+
+        a.button:hover
+        { 
+            background-position: bottom left;
+        }
+
+        a.button span, a.button span 
+        {
+            background: transparent url('../../Images/ButtonRight.gif') no-repeat top right;    
+            display: block;
+            padding: 5px 9px 5px 0; /*Set 9px below to match value of 'padding-left' value above*/
+        }
+
+        a.button:hover span
+        { 
+            background-position: bottom right;
+            color: white;
+        }
+
+
+    
+    </style>
+</head>
+<body>
+	  <form id="form1" runat="server">
+	 <asp:ScriptManager ID="ScriptManager_1" runat="server"></asp:ScriptManager>
+   
+	<div class="header" style="background-color:rgb(61,246,148)">
+		<div class="header-left">
+			<div class="menu-icon dw dw-menu"></div>
+			<div class="search-toggle-icon dw dw-search2" data-toggle="header_search"></div>
+			<div class="header-search" >
+				
+					<div class="form-group mb-0">
+
+                        <table width="100%" border="0">
+                            <tr>
+                                <td>
+                                    Drains & Canals Cleaning > Canal Master Updation 
+                                    <span id="Span1" runat="server">&nbsp; | &nbsp;</span>
+                                    <br />
+                                    <span id="Span2" runat="server" style="color:rgb(102,0,0); font-weight:bolder;">Logged in User: &nbsp; <asp:Label ID="lblUser" runat="server" Text=""></asp:Label></span>                                         
+                    <!--Welcome Message-->
+                                                   
+                                </td>
+                    <!--Back to previous & Logout-->        
+                                <td align="right">
+                                   
+                                </td>                    
+                            </tr>
+                        </table>              
+						
+				</div>
+				
+			</div>
+		</div>
+		<div class="header-right">
+			<div class="Dashboard1-setting user-notification">
+				<div class="dropdown">
+					<asp:LinkButton ID="linkLogout" runat="server" style="color:rgb(0,102,51); font-weight:bolder" OnClick="linkLogout_Click">Logout</asp:LinkButton>
+				</div>
+			</div>
+	
+
+                   
+	
+						<span class="user-name"></span>
+					</a>
+					<div class="dropdown-menu dropdown-menu-right dropdown-menu-icon-list" style="color:black;font-size:22px; font-weight:bold;">
+						  <a id="A17" runat="server" class="dropdown-item" href="#"><i >User Management</i></a>
+                         <a id="A38" runat="server" class="dropdown-item" href="#"><i class="mtext">Screen Permission</i></a>
+                         <a id="A39" runat="server" class="dropdown-item" href="#"><i class="mtext">Change Password</i></a>
+                         <a id="A48" runat="server" class="dropdown-item" href="#"><i class="mtext">Backup</i></a>
+						  <a class="nav-link" href="#"><i >Logout</i></a>
+					</div>
+				</div>
+			</div>
+			
+		</div>
+	</div>
+
+	<div class="right-sidebar" >
+		<div class="sidebar-title">
+			<h3 class="weight-600 font-16 text-blue">
+				Layout Settings
+				<span class="btn-block font-weight-400 font-12">User Interface Settings</span>
+			</h3>
+			<div class="close-sidebar" data-toggle="right-sidebar-close">
+				<i class="icon-copy ion-close-round"></i>
+			</div>
+		</div>
+		<div class="right-sidebar-body customscroll">
+			<div class="right-sidebar-body-content">
+				
+
+				
+
+				<h4 class="weight-600 font-18 pb-10">Menu Dropdown Icon</h4>
+				<div class="sidebar-radio-group pb-10 mb-10">
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebaricon-1" name="menu-dropdown-icon" class="custom-control-input" value="icon-style-1" checked="">
+						<label class="custom-control-label" for="sidebaricon-1"><i class="fa fa-angle-down"></i></label>
+					</div>
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebaricon-2" name="menu-dropdown-icon" class="custom-control-input" value="icon-style-2">
+						<label class="custom-control-label" for="sidebaricon-2"><i class="ion-plus-round"></i></label>
+					</div>
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebaricon-3" name="menu-dropdown-icon" class="custom-control-input" value="icon-style-3">
+						<label class="custom-control-label" for="sidebaricon-3"><i class="fa fa-angle-double-right"></i></label>
+					</div>
+				</div>
+
+				<h4 class="weight-600 font-18 pb-10">Menu List Icon</h4>
+				<div class="sidebar-radio-group pb-30 mb-10">
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebariconlist-1" name="menu-list-icon" class="custom-control-input" value="icon-list-style-1" checked="">
+						<label class="custom-control-label" for="sidebariconlist-1"><i class="ion-minus-round"></i></label>
+					</div>
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebariconlist-2" name="menu-list-icon" class="custom-control-input" value="icon-list-style-2">
+						<label class="custom-control-label" for="sidebariconlist-2"><i class="fa fa-circle-o" aria-hidden="true"></i></label>
+					</div>
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebariconlist-3" name="menu-list-icon" class="custom-control-input" value="icon-list-style-3">
+						<label class="custom-control-label" for="sidebariconlist-3"><i class="dw dw-check"></i></label>
+					</div>
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebariconlist-4" name="menu-list-icon" class="custom-control-input" value="icon-list-style-4" checked="">
+						<label class="custom-control-label" for="sidebariconlist-4"><i class="icon-copy dw dw-next-2"></i></label>
+					</div>
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebariconlist-5" name="menu-list-icon" class="custom-control-input" value="icon-list-style-5">
+						<label class="custom-control-label" for="sidebariconlist-5"><i class="dw dw-fast-forward-1"></i></label>
+					</div>
+					<div class="custom-control custom-radio custom-control-inline">
+						<input type="radio" id="sidebariconlist-6" name="menu-list-icon" class="custom-control-input" value="icon-list-style-6">
+						<label class="custom-control-label" for="sidebariconlist-6"><i class="dw dw-next"></i></label>
+					</div>
+				</div>
+
+				
+			</div>
+		</div>
+	</div>
+
+
+	<div class="left-side-bar">
+		<div  style="background-color:rgb(61,246,148);">
+			<a href="" style="padding: 0px 0px 0px 0px;">
+				
+				<img src="image/itslogo.png" alt="" class="light-logo" style="width:100%; height:100%">
+			</a>
+			<div class="close-sidebar" data-toggle="left-sidebar-close">
+				<i class="ion-close-round"></i>
+			</div>
+		</div>
+		<div class="menu-block customscroll" style="background-color:rgb(42,125,91)">
+			<div class="sidebar-menu">
+				<ul id="accordion-menu">
+					<li>
+						<a href="default.aspx" class="dropdown-toggle">
+							<span class="micon dw dw-house-1"></span><span class="mtext">Home</span>
+						</a>
+						
+					</li>
+
+                     <li>
+						<a href="ChangePassword.aspx" class="dropdown-toggle">
+							<span class="micon dw dw-house-1"></span><span class="mtext">Change Password</span>
+						</a>
+						
+					</li>
+
+                    
+
+
+                   
+
+				    <li id="dd1" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Drain Master</span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A1" runat="server" href="dataentrydrainmaster.aspx"><span class="micon dw dw-edit2">   Data Entry</span></a></li>
+						   <li><a id="A167" runat="server" href="dataentryeditdrainmaster.aspx"><span class="micon dw dw-edit2">   Data Updation</span></a></li>
+                           <li><a id="A14" runat="server" href="reportdrainmaster.aspx"><span class="micon dw dw-invoice">   Report</span></a></li>
+                           <li><a id="A16" runat="server" href="reportpendingdrainclngstatus.aspx"><span class="micon dw dw-invoice"> Pending Cleaning Drains Report</span></a></li>
+
+                        </ul>
+                    </li>
+
+                    <li id="Li1" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Canal Master</span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A2" runat="server" href="dataentrycanalmaster.aspx"><span class="micon dw dw-edit2">   Data Entry</span></a></li>
+						   <li><a id="A3" runat="server" href="dataentryeditcanalmaster.aspx"><span class="micon dw dw-edit2">   Data Updation</span></a></li>
+                           <li><a id="A4" runat="server" href="reportcanalmaster.aspx"><span class="micon dw dw-invoice">   Report</span></a></li>
+                        </ul>
+                    </li>
+                  
+                    <li id="Li2" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Drain Cleaning Details</span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A5" runat="server" href="dataentrydraindetails.aspx"><span class="micon dw dw-edit2">   Data Entry</span></a></li>
+						   <li><a id="A7" runat="server" href="reportdraindetails.aspx"><span class="micon dw dw-invoice">   Report</span></a></li>
+                        </ul>
+                    </li>
+                    <li id="Li3" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Canal Cleaning Details</span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A6" runat="server" href="dataentrycanaldetails.aspx"><span class="micon dw dw-edit2">   Data Entry</span></a></li>
+						   <li><a id="A8" runat="server" href="reportcanaldetails.aspx"><span class="micon dw dw-invoice">   Report</span></a></li>
+                        </ul>
+                    </li>
+                    <li id="Li5" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Inventory Master</span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A11" runat="server" href="dataentryinventory.aspx"><span class="micon dw dw-edit2">   Data Entry</span></a></li>
+						   <li><a id="A13" runat="server" href="reportinventory.aspx"><span class="micon dw dw-invoice">   Report</span></a></li>
+                        </ul>
+                    </li>
+                    
+
+                    <li id="Li4" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Major Issues & Action Taken on Drains/span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A9" runat="server" href="raisemajorissues.aspx"><span class="micon dw dw-edit2"> Raise Major Issues - Drain</span></a></li>
+						   <li><a id="A10" runat="server" href="actiontaken.aspx"><span class="micon dw dw-invoice">  Acttion on issues of Drain</span></a></li>
+                           <li><a id="A12" runat="server" href="reportdrainpendingissues.aspx"><span class="micon dw dw-invoice">  Report - Pending Major Issues of Drain</span></a></li>
+                           <li><a id="A15" runat="server" href="reportdrainactiontaken.aspx"><span class="micon dw dw-invoice">  Report - Action Taken on issues of Drain</span></a></li>
+                        </ul>
+                    </li>
+                        <li id="Li6" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Water Logging Area Master</span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A18" runat="server" href="dataentrywtrloggngmaster.aspx"><span class="micon dw dw-edit2">   Data Entry</span></a></li>
+						   <li><a id="A19" runat="server" href="dataentryeditwtrloggngmaster.aspx"><span class="micon dw dw-edit2">   Data Updation</span></a></li>
+                           <li><a id="A20" runat="server" href="reportwtrloggngmaster.aspx"><span class="micon dw dw-invoice">   Report</span></a></li>
+                        </ul>
+                    </li>
+                    <li id="Li7" runat="server" class="dropdown">
+						<a href="javascript:;" class="dropdown-toggle">
+							<span class="micon dw dw-apartment"></span><span class="mtext">Dilapidated Building and Structure Master</span>
+						</a>
+						<ul class="submenu">
+						   <li><a id="A21" runat="server" href="dataentrydilapidtdbldgstrucmaster.aspx"><span class="micon dw dw-edit2">   Data Entry</span></a></li>
+						   <li><a id="A22" runat="server" href="dataentryeditdilapidtdbldgstrucmaster.aspx"><span class="micon dw dw-edit2">   Data Updation</span></a></li>
+                           <li><a id="A23" runat="server" href="reportdilapidtdbldgstrucmaster.aspx"><span class="micon dw dw-invoice">   Report</span></a></li>
+                        </ul>
+                    </li>
+                  
+					
+
+                  
+					
+				</ul>
+                
+			</div>
+		</div>
+	</div>
+	<div class="mobile-menu-overlay"></div>
+	 
+    
+	<div class="main-container">
+    
+        <hr style="height:2px;border-width:10px;color:rgb(0,176,80);background-color:rgb(0,176,80)" />
+        <hr style="height:1px;border-width:4px;color:rgb(0,204,102);background-color:rgb(0,204,102)" />
+		<div class="xs-pd-20-10 pd-ltr-20">
+		
+       
+         <div style="width: 100%; text-align: center; font-size: 10pt; margin-top: 5px; margin-bottom: 5px;">
+                                <asp:UpdatePanel ID="UpdatePanel4" runat="server" UpdateMode="Conditional">
+                                    <ContentTemplate>
+                                        <table border="0" style="width: 100%;" cellspacing="9" cellpadding="8">
+                                            <tr>
+                                                <td align="center" bgcolor="#Be5b25" colspan="4" style="width: 100%; height: 40px;">
+                                                    <font color="#fff"><b>Data Updation - Canals Master</b></font>
+                                                </td>
+                                            </tr>
+                                            <tr>
+                                                <td align="center" colspan="4" style="height: 40px;">
+                                                    
+                                                </td>
+                                            </tr>
+                                            
+                                            
+                                              <tr>
+                                                <td style="text-align: left;">
+                                                    <b>ULB : </b> </td><td align="left">
+                                                        <asp:DropDownList ID="ddlULB" runat="server" Height="30px" Width="300px" CssClass="form-control" Font-Bold="true" Font-Size="14px">
+                                                        </asp:DropDownList>
+                                                </td>
+                                                
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Canal Name : </b> </td><td align="left">
+                                                        <asp:DropDownList ID="ddlname_canal" runat="server" Height="30px" Width="300px" CssClass="form-control" Font-Bold="true" Font-Size="14px">
+                                                        </asp:DropDownList>
+                                                       
+                                                </td>
+
+                                            </tr>
+                                            
+
+                                            
+                                                </table>
+                                                
+                                            </ContentTemplate>
+                                    <Triggers>
+                                        <asp:PostBackTrigger ControlID="btnShow" />
+                                    </Triggers>
+                                </asp:UpdatePanel>
+                                            </div>
+                                            <div style="width: 100%; text-align: center; font-size: 10pt; margin-top: 5px; margin-bottom: 5px;">
+                                                <center>
+                                                <asp:Button ID="btnShow" runat="server" Text="Show Data" OnClientClick="return (busyFunc()) ;" style="width: 120px; height: 30px; font-size: 10pt; position: relative; float: center; font-weight: 600; border: transparent; margin-top: 10px; top: 0px; left: 0px;" OnClick="btnShow_Click" />
+                                                </center>
+                                            </div>
+
+                                            <div id="divtrData" runat="server" style="width: 100%; text-align: center; font-size: 10pt; margin-top: 5px; margin-bottom: 5px;">
+                                            <asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional">
+                                                <ContentTemplate>
+                                            <table border="0" style="width: 100%;" cellspacing="4" cellpadding="2">
+                                            
+                                            
+                                            </tr>
+                                            <tr>
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>From Location : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtfrom_location" runat="server" MaxLength="250" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                                
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>To Location : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtto_location" runat="server" MaxLength="250" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                            </tr>
+                                            <tr height="60px">
+                                                
+                                                 <td style="text-align: left; width:600px;">
+                                                    <b>Length (in mtr.): </b> </td><td align="left" >
+                                                        <asp:TextBox ID="txtlength" runat="server" MaxLength="20" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                        <asp:CompareValidator ID="CompareValidator2" runat="server" ControlToValidate="txtlength" Type="Double" Display="Dynamic" Operator="DataTypeCheck" ErrorMessage="*Not a valid number." ForeColor="Red"></asp:CompareValidator>
+                                                </td>
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Average Width (in mtr.) : </b> </td><td align="left" >
+                                                        <asp:TextBox ID="txtwidth" runat="server" MaxLength="20" CssClass="form-control" Width="140px" Height="30px"></asp:TextBox>
+                                                        <asp:CompareValidator ID="CompareValidator3" runat="server" ControlToValidate="txtwidth" Type="Double" Display="Dynamic" Operator="DataTypeCheck" ErrorMessage="*Not a valid number." ForeColor="Red"></asp:CompareValidator> 
+                                                </td>
+                                                 
+                                            </tr>
+
+                                            <tr height="60px">
+                                                
+                                                 <td style="text-align: left; width:600px;">
+                                                    <b>Average Depth (in mtr.): </b> </td><td align="left" >
+                                                        <asp:TextBox ID="txtdepth" runat="server" MaxLength="20" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                        <asp:CompareValidator ID="CompareValidator1" runat="server" ControlToValidate="txtdepth" Type="Double" Display="Dynamic" Operator="DataTypeCheck" ErrorMessage="*Not a valid number." ForeColor="Red"></asp:CompareValidator>
+                                                </td>
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Canal Type  : </b> </td><td align="left" >
+                                                        <asp:DropDownList ID="ddltype" runat="server" Height="30px" Width="300px" CssClass="form-control" Font-Bold="true" Font-Size="14px">
+                                                            <asp:ListItem Text="Pucca"></asp:ListItem>
+                                                            <asp:ListItem Text="Kutcha"></asp:ListItem>
+                                                        </asp:DropDownList>
+                                                </td>
+                                                 
+                                            </tr>
+                                            <tr visible="false">
+                                               <td style="text-align: left;" visible="false">
+                                                    <b></b> </td><td align="left" visible="false">
+                                                        <asp:DropDownList ID="ddlirrig_nonirrig" runat="server" Height="30px" Width="300px" CssClass="form-control" Font-Bold="true" Font-Size="14px" Visible="false">
+                                                            <asp:ListItem Text="Irrigation"></asp:ListItem>
+                                                            <asp:ListItem Text="Non Irrigation"></asp:ListItem>
+                                                        </asp:DropDownList>
+                                                </td>
+
+                                                <td style="text-align: left;" visible="false">
+                                                    <b>KMA/Non KMA : </b> </td><td align="left" visible="false">
+                                                        <asp:DropDownList ID="ddlkma_nonkma" runat="server" Height="30px" Width="300px" CssClass="form-control" Font-Bold="true" Font-Size="14px" Visible="false">
+                                                            <asp:ListItem Text="KMA"></asp:ListItem>
+                                                            <asp:ListItem Text="Non KMA"></asp:ListItem>
+                                                        </asp:DropDownList>
+                                                </td>
+                                                
+                                                
+
+                                            </tr>
+                                            <tr>
+                                            <td style="text-align: left;">
+                                                    <b>Maintained By : </b> </td><td align="left">
+                                                        <asp:DropDownList ID="ddlmaintd_by" runat="server" Height="30px" Width="300px" CssClass="form-control" Font-Bold="true" Font-Size="14px">
+                                                            <asp:ListItem Text="KMDA"></asp:ListItem>
+                                                            <asp:ListItem Text="MED"></asp:ListItem>
+                                                            <asp:ListItem Text="SLRDC"></asp:ListItem>
+                                                            <asp:ListItem Text="ULB"></asp:ListItem>
+                                                            <asp:ListItem Text="PWD"></asp:ListItem>
+                                                            <asp:ListItem Text="Irrigation & Waterways"></asp:ListItem>
+                                                            <asp:ListItem Text="Not identified"></asp:ListItem>
+                                                        </asp:DropDownList>
+                                             </td>
+
+                                            <td style="text-align: left; width:600px;">
+                                                    <b>Wards covered : </b> </td><td align="left">
+                                                        <asp:Panel ID="checkBoxPanel" runat="server" CssClass="scrollingControlContainer scrollingCheckBoxList">
+                                                            <asp:CheckBoxList ID="chkwards" runat="server"></asp:CheckBoxList>
+                                                        </asp:Panel>
+                                                        
+                                                       
+                                             </td>
+                                             <td style="text-align: left; width:600px;">
+                                                    <b>Points/ locations of the canals that are frequently blocked : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtpoints_frqntly_blocked" runat="server" MaxLength="250" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                             
+                                            </tr>
+                                            <tr>
+                                                <td style="text-align: left;">
+                                                    <b>Cleaning Frequency : </b> </td><td align="left">
+                                                        <asp:DropDownList ID="ddlcleaning_freq" runat="server" Height="30px" Width="300px" CssClass="form-control" Font-Bold="true" Font-Size="14px">
+                                                            <asp:ListItem Text="Yearly"></asp:ListItem>
+                                                            <asp:ListItem Text="Half Yearly"></asp:ListItem>
+                                                            <asp:ListItem Text="Quarterly"></asp:ListItem>
+                                                            <asp:ListItem Text="Monthly"></asp:ListItem>
+                                                            <asp:ListItem Text="Fortnightly"></asp:ListItem>
+                                                            <asp:ListItem Text="Daily"></asp:ListItem>
+                                                        </asp:DropDownList>
+                                                </td>
+                                                <td style="text-align: left;">
+                                                    <b>Last Cleaning Date : </b> </td><td align="left" class="style5">
+                                                       
+                                                        <div id="div3" runat="server" style="display:inline">
+                                                         <ajaxToolkit:CalendarExtender ID="CalendarExtender1" runat="server" TargetControlID="txtlast_cleaning_date" Format="dd/MM/yyyy" PopupButtonID="ImageButtonDateLastClng"></ajaxToolkit:CalendarExtender>
+                                                        <!-- Ajax control for Watermark textbox -->
+                                                          <ajaxToolkit:TextBoxWatermarkExtender ID="TextBoxWatermarkExtender235" runat="server" TargetControlID="txtlast_cleaning_date" WatermarkText="dd/mm/yyyy"></ajaxToolkit:TextBoxWatermarkExtender>
+                                                        <asp:TextBox ID="txtlast_cleaning_date" runat="server" MaxLength="10" placeholder="dd/mm/yyyy" AutoPostBack="true" CssClass="form-control" Width="140px" Height="30px"></asp:TextBox><asp:ImageButton ID="ImageButtonDateLastClng" runat="server" ImageUrl="~/images/cal.gif" />
+                                                
+                                                        
+                                                        
+                                                        </div>
+                                                </td>
+                                            </tr>
+
+                                            <tr>
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Name of ULB Representative : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtrepr_ulb" runat="server" MaxLength="250" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                                
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Contact No. of ULB Representative : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtrepr_ulbcontcno" runat="server" MaxLength="100" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                            </tr>
+
+                                            <tr>
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Name of KMDA/MED/SLRDC Representative : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtrepr_auth" runat="server" MaxLength="250" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                                
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Contact No. of KMDA/MED/SLRDC Representative : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtrepr_authcontcno" runat="server" MaxLength="100" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                            </tr>
+                                            <tr>
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Name of I&WD Representative : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtrepr_pwd" runat="server" MaxLength="250" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                                
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Contact No. of I&WD Representative : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtrepr_pwdcontcno" runat="server" MaxLength="100" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                            </tr>
+                                            <tr height="60px">
+                                                
+
+                                                <td style="text-align: left; width:600px;">
+                                                    <b>Remarks. : </b> </td><td align="left">
+                                                        <asp:TextBox ID="txtremarks" runat="server" MaxLength="250" CssClass="form-control" Width="183px" Height="30px"></asp:TextBox>
+                                                       
+                                                </td>
+                                               <td style="text-align: left; width:600px;">
+                                                   </td><td align="left" >
+                                                        
+                                                       
+                                                </td>
+                                                 
+                                            </tr>
+
+                                            </table>
+                                              </ContentTemplate>
+                                                <Triggers>
+                                                    <asp:PostBackTrigger ControlID="btnSave" />
+                                                </Triggers>
+                                            </asp:UpdatePanel>
+                                <input type="hidden" id="Hidden1" runat="server" />
+                                <input type="hidden" id="Hidden2" runat="server" />
+                                <input type="hidden" id="Hidden3" runat="server" />
+                                <input type="hidden" id="Hidden4" runat="server" />
+                              
+                            </div>
+                              <div style="width: 100%; text-align: center; font-size: 10pt; margin-top: 5px; margin-bottom: 5px;">
+                                <center>
+                                <asp:Button ID="btnSave" runat="server" Text="Save" OnClientClick="return (busyFunc() && Confirm());" style="width: 200px; height: 40px; font-size: 14pt; position: relative;  font-weight: 600; margin-top: 10px; top: 0px; left: 0px; background-color: color.blue;" CssClass="rounded-corners" OnClick="btnSave_Click" />
+                                                                  
+                                </center>
+                            </div>
+		
+			
+			
+			<div class="footer-wrap pd-0 mb-20 card-box" style="color: rgb(108,94,10); font-weight:bold;">
+				© All Rights Reserved
+Powered By:CONTOSO CIVIC WORKS
+			</div>
+		</div>
+	</div>
+	<!-- js -->
+	<script src="vendors/scripts/core.js"></script>
+	<script src="vendors/scripts/script.min.js"></script>
+	<script src="vendors/scripts/process.js"></script>
+	<script src="vendors/scripts/layout-settings.js"></script>
+	<script src="src/plugins/jQuery-Knob-master/jquery.knob.min.js"></script>
+	<script src="src/plugins/highcharts-6.0.7/code/highcharts.js"></script>
+	<script src="src/plugins/highcharts-6.0.7/code/highcharts-more.js"></script>
+	<script src="src/plugins/jvectormap/jquery-jvectormap-2.0.3.min.js"></script>
+	<script src="src/plugins/jvectormap/jquery-jvectormap-world-mill-en.js"></script>
+	<script src="vendors/scripts/Dashboard12.js"></script>
+		 </form>
+   
+    
+   
+</body>
+</html>
