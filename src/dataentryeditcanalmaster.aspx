@@ -37,6 +37,18 @@
 
 	    gtag('config', 'UA-XXXXXXXXX-X');
 	</script>
+    <script type="text/javascript">
+        function busyFunc() {
+            document.body.style.cursor = 'wait';
+            return true;
+        }
+        function Confirm() {
+            if (confirm('Do you want to save the data?'))
+                return true;
+            document.body.style.cursor = 'default';
+            return false;
+        }
+    </script>
 	<style type="text/css">
        
        .scrollingControlContainer

@@ -159,12 +159,12 @@ namespace drainscanals
             {
                 if (ddlULB.SelectedValue == "All")
                 {
-                    cmd.CommandText = "select distinct ulb as sfcode,ulb as sfname from cdc_canals_mas order by ulb";
+                    cmd.CommandText = "select distinct canal_name as sfcode,canal_name as sfname from cdc_canals_mas order by canal_name";
                     cmd.CommandType = CommandType.Text;
                 }
                 else
                 {
-                    cmd.CommandText = "select distinct ulb as sfcode,ulb as sfname from cdc_canals_mas where ulb=@ulb order by ulb";
+                    cmd.CommandText = "select distinct canal_name as sfcode,canal_name as sfname from cdc_canals_mas where ulb=@ulb order by canal_name";
                     cmd.CommandType = CommandType.Text;
 
                     cmd.Parameters.AddWithValue("@ulb", ddlULB.SelectedValue);
@@ -172,7 +172,7 @@ namespace drainscanals
             }
             else
             {
-                cmd.CommandText = "select distinct ulb as sfcode,ulb as sfname from cdc_canals_mas where ulb=@ulb order by ulb";
+                cmd.CommandText = "select distinct canal_name as sfcode,canal_name as sfname from cdc_canals_mas where ulb=@ulb order by canal_name";
                 cmd.CommandType = CommandType.Text;
 
                 cmd.Parameters.AddWithValue("@ulb", Session["ulb"]);
@@ -226,14 +226,14 @@ namespace drainscanals
                 txtwidth.Text = ds1.Tables[0].Rows[0]["width"].ToString();
                 txtdepth.Text = ds1.Tables[0].Rows[0]["depth"].ToString();
 
-                ddltype.SelectedItem.Text = ds1.Tables[0].Rows[0]["type"].ToString();
+                ddltype.SelectedValue = ds1.Tables[0].Rows[0]["type"].ToString();
                 ddlirrig_nonirrig.SelectedItem.Text = ds1.Tables[0].Rows[0]["irrig_nonirrig"].ToString();
                 ddlkma_nonkma.SelectedItem.Text = ds1.Tables[0].Rows[0]["kma_nonkma"].ToString();
-                ddlmaintd_by.SelectedItem.Text = ds1.Tables[0].Rows[0]["maintd_by"].ToString();
+                ddlmaintd_by.SelectedValue = ds1.Tables[0].Rows[0]["maintd_by"].ToString();
 
                 txtpoints_frqntly_blocked.Text = ds1.Tables[0].Rows[0]["points_frqntly_blocked"].ToString();
 
-                ddlcleaning_freq.SelectedItem.Text = ds1.Tables[0].Rows[0]["cleaning_freq"].ToString();
+                ddlcleaning_freq.SelectedValue = ds1.Tables[0].Rows[0]["cleaning_freq"].ToString();
                 txtlast_cleaning_date.Text = ds1.Tables[0].Rows[0]["last_cleaning_date"].ToString();
 
                 txtrepr_ulb.Text = ds1.Tables[0].Rows[0]["repr_ulb"].ToString();
@@ -246,6 +246,21 @@ namespace drainscanals
                 txtrepr_pwdcontcno.Text = ds1.Tables[0].Rows[0]["repr_pwdcontcno"].ToString();
 
                 txtremarks.Text = ds1.Tables[0].Rows[0]["remarks"].ToString();
+
+                SqlCommand cmd2 = new SqlCommand("select ward_no from cdc_ward_mas where ulb=@ulb order by ward_no", mycon);
+                cmd2.Parameters.AddWithValue("@ulb", ds1.Tables[0].Rows[0]["ulb"].ToString());
+
+                SqlDataAdapter da2 = new SqlDataAdapter(cmd2);
+                DataSet ds2 = new DataSet();
+                da2.Fill(ds2);
+
+                chkwards.DataTextField = "ward_no";
+                chkwards.DataValueField = "ward_no";
+                chkwards.DataSource = ds2;
+                chkwards.DataBind();
+
+                foreach (ListItem list in chkwards.Items)
+                    list.Selected = ds1.Tables[0].Rows[0]["wardsCovered"].ToString().Split(',').Contains(list.Value);
 
 
                 mycon.Close();
@@ -266,7 +281,7 @@ namespace drainscanals
 
             SqlConnection mycon = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["managedrainscanals_SqlDb"].ToString());
             SqlCommand cmd = new SqlCommand();
-            string sql_gip = "Update cdc_canals_mas set from_location=@from_location, to_location=@to_location, length=@length, width=@width, depth=@depth, type =@type, irrig_nonirrig=@irrig_nonirrig, kma_nonkma=@kma_nonkma, maintd_by=@maintd_by,points_frqntly_blocked=@points_frqntly_blocked,cleaning_freq=@cleaning_freq,	last_cleaning_date=@last_cleaning_date, repr_ulb=@repr_ulb, repr_ulbcontcno=@repr_ulbcontcno, repr_auth=@repr_auth,repr_authcontcno=@repr_authcontcno, repr_pwd=@repr_pwd, repr_pwdcontcno=@repr_pwdcontcno,remarks=@remarks where canal_name=@name_canal and	ulb=@ulb1";
+            string sql_gip = "Update cdc_canals_mas set from_location=@from_location, to_location=@to_location, length=@length, width=@width, depth=@depth, type =@type, irrig_nonirrig=@irrig_nonirrig, kma_nonkma=@kma_nonkma, maintd_by=@maintd_by,wardsCovered=@wardsCovered,points_frqntly_blocked=@points_frqntly_blocked,cleaning_freq=@cleaning_freq,	last_cleaning_date=@last_cleaning_date, repr_ulb=@repr_ulb, repr_ulbcontcno=@repr_ulbcontcno, repr_auth=@repr_auth,repr_authcontcno=@repr_authcontcno, repr_pwd=@repr_pwd, repr_pwdcontcno=@repr_pwdcontcno,remarks=@remarks where canal_name=@name_canal and	ulb=@ulb1";
 
             cmd = new SqlCommand(sql_gip, mycon);
             cmd.CommandType = CommandType.Text;
