@@ -1,0 +1,15 @@
+insert into cdc_ulb_mas (ulb, district, usertypeid) values ('Northpur', 'North District', 4);
+insert into cdc_ulb_mas (ulb, district, usertypeid) values ('Eastgate', 'North District', 4);
+insert into cdc_ulb_mas (ulb, district, usertypeid) values ('Riverside', 'North District', 4);
+insert into cdc_ulb_mas (ulb, district, usertypeid) values ('Southbank', 'South District', 4);
+insert into cdc_ulb_mas (ulb, district, usertypeid) values ('Westmere', 'South District', 4);
+insert into cdc_ulb_mas (ulb, district, usertypeid) values ('North District Office', 'North District', 2);
+insert into cdc_ward_mas (ulb, ward_no) values ('Northpur', 1);
+insert into cdc_ward_mas (ulb, ward_no) values ('Northpur', 2);
+insert into cdc_ward_mas (ulb, ward_no) values ('Northpur', 3);
+insert into cdc_ward_mas (ulb, ward_no) values ('Northpur', 4);
+insert into cdc_ward_mas (ulb, ward_no) values ('Southbank', 1);
+insert into cdc_ward_mas (ulb, ward_no) values ('Southbank', 2);
+insert into cdc_canals_mas values ('Northpur', 'Lake Canal', 'Lake Road', 'Station Road', '1200', '6', '2', 'Pucca', null, null, 'ULB', '1,2', 'Market Bridge', 'Monthly', '15/10/2026', 'A. Sen', '9000000001', 'B. Roy', '9000000002', 'C. Das', '9000000003', '');
+insert into cdc_canals_mas values ('Northpur', 'Mill Canal', 'Mill Gate', 'River Outfall', '850.5', '4.5', '1.5', 'Kutcha', null, null, 'KMDA', '2,3', 'Mill Gate Culvert', 'Quarterly', '01/09/2026', 'D. Paul', '9000000004', 'E. Ghosh', '9000000005', 'F. Khan', '9000000006', 'Silted near the mill');
+insert into cdc_canals_mas values ('Southbank', 'South Outfall Canal', 'Ferry Ghat', 'Pumping Station', '2000', '8', '3', 'Pucca', null, null, 'Irrigation & Waterways', '1', 'Pumping Station', 'Half Yearly', '20/08/2026', 'G. Bose', '9000000007', 'H. Dey', '9000000008', 'I. Sarkar', '9000000009', '');
