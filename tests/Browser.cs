@@ -18,7 +18,11 @@ namespace drainscanals.Tests
 
         public Browser Get(string url)
         {
-            var response = client.GetAsync(url).Result;
+            return Load(client.GetAsync(url).Result);
+        }
+
+        Browser Load(HttpResponseMessage response)
+        {
             Address = response.RequestMessage.RequestUri;
             Html = response.Content.ReadAsStringAsync().Result;
             return this;
@@ -36,10 +40,7 @@ namespace drainscanals.Tests
             foreach (var (name, value) in changes) form[name] = value;
             if (button != null) form[button] = "x";
             var action = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value;
-            var response = client.PostAsync(new Uri(Address, WebUtility.HtmlDecode(action)), new FormUrlEncodedContent(form)).Result;
-            Address = response.RequestMessage.RequestUri;
-            Html = response.Content.ReadAsStringAsync().Result;
-            return this;
+            return Load(client.PostAsync(new Uri(Address, WebUtility.HtmlDecode(action)), new FormUrlEncodedContent(form)).Result);
         }
 
         // What the form would send now: text and hidden inputs, ticked boxes, each list's selected option.

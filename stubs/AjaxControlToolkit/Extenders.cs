@@ -7,8 +7,8 @@ using System.Web.UI.WebControls;
 namespace AjaxControlToolkit
 {
     // A click on the popup button (caught on the document before the button's own postback, so that
-    // it still works after an UpdatePanel has redrawn the button) opens the browser's date picker beside it; the picked
-    // date is written into the target box in Format, and the click posts nothing back.
+    // it still works after an UpdatePanel has redrawn the button) opens the browser's date picker
+    // beside it; the picked date is written into the target box in Format, and nothing is posted back.
     public class CalendarExtender : Control
     {
         public string TargetControlID { get; set; }
