@@ -175,7 +175,7 @@ namespace drainscanals
                 cmd.CommandText = "select distinct canal_name as sfcode,canal_name as sfname from cdc_canals_mas where ulb=@ulb order by canal_name";
                 cmd.CommandType = CommandType.Text;
 
-                cmd.Parameters.AddWithValue("@ulb", Session["ulb"]);
+                cmd.Parameters.AddWithValue("@ulb", ddlULB.SelectedValue == "All" ? Session["ulb"] : ddlULB.SelectedValue);
             }
 
 
@@ -185,20 +185,23 @@ namespace drainscanals
 
             mycon.Close();
 
+            string selectedcanal = ddlname_canal.SelectedValue;
             ddlname_canal.DataTextField = "sfname";
             ddlname_canal.DataValueField = "sfcode";
             ddlname_canal.DataSource = ds;
             ddlname_canal.DataBind();
+            if (ddlname_canal.Items.FindByValue(selectedcanal) != null)
+                ddlname_canal.SelectedValue = selectedcanal;
 
 
-            if (ddlname_canal.SelectedValue != "0")
+            if (ddlname_canal.SelectedValue != "0" && ddlname_canal.SelectedItem != null)
             {
                 SqlCommand cmd1 = new SqlCommand();
                 cmd1.Connection = mycon;
 
                 if (ddlULB.SelectedValue == "All")
                 {
-                    cmd1.CommandText = "select * from cdc_canals_mas where ulb=@ulb and canal_name=@name_canal";
+                    cmd1.CommandText = "select * from cdc_canals_mas where canal_name=@name_canal order by case when ulb=@ulb then 0 else 1 end, ulb";
                     cmd1.CommandType = CommandType.Text;
 
                     cmd1.Parameters.AddWithValue("@ulb", Session["ulb"]);
@@ -227,8 +230,8 @@ namespace drainscanals
                 txtdepth.Text = ds1.Tables[0].Rows[0]["depth"].ToString();
 
                 ddltype.SelectedValue = ds1.Tables[0].Rows[0]["type"].ToString();
-                ddlirrig_nonirrig.SelectedItem.Text = ds1.Tables[0].Rows[0]["irrig_nonirrig"].ToString();
-                ddlkma_nonkma.SelectedItem.Text = ds1.Tables[0].Rows[0]["kma_nonkma"].ToString();
+                ddlirrig_nonirrig.SelectedIndex = ddlirrig_nonirrig.Items.IndexOf(ddlirrig_nonirrig.Items.FindByValue(ds1.Tables[0].Rows[0]["irrig_nonirrig"].ToString()));
+                ddlkma_nonkma.SelectedIndex = ddlkma_nonkma.Items.IndexOf(ddlkma_nonkma.Items.FindByValue(ds1.Tables[0].Rows[0]["kma_nonkma"].ToString()));
                 ddlmaintd_by.SelectedValue = ds1.Tables[0].Rows[0]["maintd_by"].ToString();
 
                 txtpoints_frqntly_blocked.Text = ds1.Tables[0].Rows[0]["points_frqntly_blocked"].ToString();
@@ -276,6 +279,8 @@ namespace drainscanals
 
         protected void btnSave_Click(object sender, EventArgs e)
         {
+            if (ddlname_canal.SelectedItem == null)
+                return;
             string v_ip = HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"].ToString();
             DateTime clock = DateTime.Now;
 
@@ -341,6 +346,7 @@ namespace drainscanals
             string newlyupdatevalue = null;
 
             selectdrowdata(ddlULB.SelectedItem.Text, ddlname_canal.SelectedItem.Text);
+            cmd.Parameters["@ulb1"].Value = drow["ulb"];
 
             if (Convert.ToString(drow["from_location"]) != txtfrom_location.Text)
             {
@@ -790,7 +796,7 @@ namespace drainscanals
             {
                 if (ddlULB.SelectedValue == "All")
                 {
-                    cmd.CommandText = "select * from cdc_canals_mas where ulb=@ulb1 and canal_name=@name_canal order by ulb";
+                    cmd.CommandText = "select * from cdc_canals_mas where canal_name=@name_canal order by case when ulb=@ulb then 0 else 1 end, ulb";
                     cmd.CommandType = CommandType.Text;
 
                     cmd.Parameters.AddWithValue("@ulb", Session["ulb"]);
@@ -811,7 +817,7 @@ namespace drainscanals
                 cmd.CommandText = "select * from cdc_canals_mas where ulb=@ulb1 and canal_name=@name_canal order by ulb";
                 cmd.CommandType = CommandType.Text;
 
-                cmd.Parameters.AddWithValue("@ulb1", Session["ulb"]);
+                cmd.Parameters.AddWithValue("@ulb1", ddlULB.SelectedValue == "All" ? Session["ulb"] : ddlULB.SelectedValue);
                 cmd.Parameters.AddWithValue("@name_canal", ddlname_canal.SelectedItem.Text);
             }
 

@@ -82,6 +82,36 @@ namespace drainscanals.Tests
             Assert.Equal(new[] { "Southbank", "to_location", "Pumping Station", "New Pumping Station", "asha", "127.0.0.1" }, audit.Single());
         }
 
+        [Theory]
+        [InlineData("UD", "Westmere", "All")]
+        [InlineData("SUA", "Northpur", "All")]
+        [InlineData("SUA", "Eastgate", "Northpur")]
+        public void SaveFindsCanalInItsOwnUlbAndKeepsItShown(string level, string ulb, string chosen)
+        {
+            var page = Browser.SignIn(level, ulb).Post("btnShow", ("ddlULB", chosen)).Post("btnShow", ("ddlname_canal", "Mill Canal"));
+            Assert.Equal("Mill Gate", page.Fields()["txtfrom_location"]);
+            page.Post("btnSave", ("txtpoints_frqntly_blocked", level + ulb));
+
+            Assert.Contains("alert('Data saved successfully.')", page.Html);
+            Assert.Equal("Mill Canal", page.Fields()["ddlname_canal"]);
+            Assert.Equal("Mill Gate", page.Fields()["txtfrom_location"]);
+            Assert.Single(Query("select * from cdc_canals_mas where points_frqntly_blocked='" + level + ulb + "'"));
+            Assert.Equal(new[] { "Northpur", "Mill Canal", "points_frqntly_blocked" },
+                Query("select ulb, canal_name, txtfield from dataupdate_canals where newlyupdatevalue='" + level + ulb + "'").Single());
+        }
+
+        [Fact]
+        public void UlbWithoutCanalsShowsNoCanalAndSavesNothing()
+        {
+            var page = ShowData("Eastgate", null);
+            Assert.Equal("Eastgate", page.Fields()["ddlULB"]);
+            Assert.Empty(page.Options("ddlname_canal"));
+
+            page.Post("btnSave");
+            Assert.Equal("Eastgate", page.Fields()["ddlULB"]);
+            Assert.DoesNotContain("Data saved successfully.", page.Html);
+        }
+
         [Fact]
         public void SaveWithNothingChangedWritesNothing()
         {
