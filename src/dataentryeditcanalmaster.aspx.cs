@@ -285,10 +285,9 @@ namespace drainscanals
             DateTime clock = DateTime.Now;
 
             SqlConnection mycon = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["managedrainscanals_SqlDb"].ToString());
-            SqlCommand cmd = new SqlCommand();
             string sql_update = "Update cdc_canals_mas set from_location=@from_location, to_location=@to_location, length=@length, width=@width, depth=@depth, type =@type, irrig_nonirrig=@irrig_nonirrig, kma_nonkma=@kma_nonkma, maintd_by=@maintd_by,wardsCovered=@wardsCovered,points_frqntly_blocked=@points_frqntly_blocked,cleaning_freq=@cleaning_freq,	last_cleaning_date=@last_cleaning_date, repr_ulb=@repr_ulb, repr_ulbcontcno=@repr_ulbcontcno, repr_auth=@repr_auth,repr_authcontcno=@repr_authcontcno, repr_pwd=@repr_pwd, repr_pwdcontcno=@repr_pwdcontcno,remarks=@remarks where canal_name=@name_canal and	ulb=@ulb1";
 
-            cmd = new SqlCommand(sql_update, mycon);
+            SqlCommand cmd = new SqlCommand(sql_update, mycon);
             cmd.CommandType = CommandType.Text;
             cmd.Parameters.AddWithValue("@name_canal", ddlname_canal.SelectedItem.Text);
             cmd.Parameters.AddWithValue("@from_location", txtfrom_location.Text.ToString());
