@@ -334,7 +334,6 @@ namespace drainscanals
             cmd.Parameters.AddWithValue("@repr_pwd", txtrepr_pwd.Text.ToString());
             cmd.Parameters.AddWithValue("@repr_pwdcontcno", txtrepr_pwdcontcno.Text.ToString());
             cmd.Parameters.AddWithValue("@remarks", txtremarks.Text.ToString());
-            cmd.Parameters.AddWithValue("@ulb1", ddlULB.SelectedItem.Text);
 
             cmd.Parameters.AddWithValue("@userid", Convert.ToString(Session["username"]));
             cmd.Parameters.AddWithValue("@mach_ip", v_ip);
@@ -345,7 +344,7 @@ namespace drainscanals
             string newlyupdatevalue = null;
 
             selectdrowdata(ddlULB.SelectedItem.Text, ddlname_canal.SelectedItem.Text);
-            cmd.Parameters["@ulb1"].Value = drow["ulb"];
+            cmd.Parameters.AddWithValue("@ulb1", drow["ulb"]);
 
             if (Convert.ToString(drow["from_location"]) != txtfrom_location.Text)
             {
